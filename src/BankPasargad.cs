@@ -155,7 +155,7 @@ namespace Resources
 
                     string dataForSign = "#" + merchantCode + "#" + terminalCode + "#" + invoiceNumber + "#" + invoiceDate + "#" + amount + "#" + redirectAddress + "#" + action + "#" + timeStamp + "#";
                     byte[] signByte = RSACryptService.SignData(Encoding.UTF8.GetBytes(dataForSign), new SHA1CryptoServiceProvider());
-                    string sign = Convert.ToBase64String(signByte);
+                    string sign = System.Convert.ToBase64String(signByte);
                     #endregion
 
                     #region -- build html --

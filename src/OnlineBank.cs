@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Specialized;
+using System.Configuration;
 using System.Data;
+using System.Text;
 using System.Web;
 
 namespace Resources
@@ -207,6 +210,30 @@ public class OnlineBank
                     break;
             }
         }
+    }
+
+    /// <summary>
+    /// A gateway address: the appSettings entry when a site sets it, else the bank's own address.
+    /// </summary>
+    internal static string GatewayAddress(string appSetting, string bankAddress)
+    {
+        return ConfigurationManager.AppSettings[appSetting] ?? bankAddress;
+    }
+
+    /// <summary>
+    /// The page that sends the payer to a bank's gateway, as BankPasargad.WebService.setSendingData builds it.
+    /// </summary>
+    internal static string GatewayForm(string bankName, string method, string action, NameValueCollection fields)
+    {
+        StringBuilder html = new StringBuilder()
+            .Append("<html dir=rtl><head><title>در حال اتصال به " + bankName + "</title></head><body>")
+            .Append("<br/> <br/> <br/> <br/> <br/> <br/> <br/> <center><span style='font-family:tahoma;font-size:9pt;line-height:30px;'>در حال اتصال به درگاه اینترنتی " + bankName + ".<br />لطفا کمی صبر کنید ...</span><br/><br/><br/></center>")
+            .Append("<form method=\"" + method + "\" action=\"" + action + "\" name=\"form1\" id=\"form1\">");
+        foreach (string name in fields)
+            html.Append("<input type=\"hidden\" name=\"" + name + "\" value=\"" + HttpUtility.HtmlAttributeEncode(fields[name]) + "\" />");
+        return html.Append("</form>")
+            .Append("<script type='text/javascript'>setTimeout(function() { document.getElementById('form1').submit(); }, 100);</script>")
+            .Append("</body></html>").ToString();
     }
 
     public class BankResult

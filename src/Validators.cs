@@ -80,14 +80,14 @@ namespace Resources
                 }
                 else
                 {
-                    int c = Convert.ToInt32(NationalCode.Substring(9, 1));
+                    int c = System.Convert.ToInt32(NationalCode.Substring(9, 1));
 
                     sum = 0;
                     // The check digit is derived from the first nine digits weighted 10 down to 2,
                     // then taken modulo 11. Example: 001234567 gives sum 2+6+12+20+30+42+56=168;
                     // 168 % 11 = 3, so the check digit must be 11 - 3 = 8.
                     for (int i = 0; i < 9; i++)
-                        sum += (Convert.ToInt32(NationalCode.Substring(i, 1)) * (10 - i));
+                        sum += (System.Convert.ToInt32(NationalCode.Substring(i, 1)) * (10 - i));
 
                     sum %= 11;
                     // A remainder below 2 means the check digit equals the remainder; otherwise it

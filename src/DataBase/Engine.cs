@@ -2,6 +2,8 @@ using System;
 using System.Data;
 using System.Data.Common;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.Odbc;
@@ -256,11 +258,22 @@ namespace Resources.DataBase
             {
                 AttachParameters(command, commandParameters);
             }
-            if (Provider == DataProviders.VfpOleDb)
+            if (Provider == DataProviders.VfpOleDb || Provider == DataProviders.Odbc)
             {
+                // Positional markers take the parameters in the order that their names stand in the text;
+                // those that it doesn't name go last.
                 string cmdText = command.CommandText;
-                foreach (IDataParameter p in command.Parameters)
-                    cmdText = cmdText.Replace("@" + p.ParameterName, "?");
+                List<IDataParameter> ordered = command.Parameters.Cast<IDataParameter>().OrderBy(p =>
+                {
+                    Match place = Regex.Match(cmdText, "@" + p.ParameterName + @"\b");
+                    return place.Success ? place.Index : int.MaxValue;
+                }).ToList();
+                command.Parameters.Clear();
+                foreach (IDataParameter p in ordered)
+                {
+                    command.Parameters.Add(p);
+                    cmdText = Regex.Replace(cmdText, "@" + p.ParameterName + @"\b", "?");
+                }
                 command.CommandText = cmdText;
             }
         }
@@ -350,7 +363,7 @@ namespace Resources.DataBase
                 if (StackTable == null)
                     return -1;
                 else
-                    return Convert.ToInt32(StackTable.Rows[0][0]);
+                    return System.Convert.ToInt32(StackTable.Rows[0][0]);
             }
         }
         /// <summary>
@@ -408,8 +421,12 @@ namespace Resources.DataBase
                 foreach (DataColumn dc in dataTable.Columns)
                 {
                     if (dc.ColumnName.ToLower() != KeyFieldName.ToLower())
+                    {
                         Flds += (Flds == "" ? "" : ",") + dc.ColumnName + " = @" + dc.ColumnName;
+                        Command.Parameters.Add(SourceColumnParameter(dc.ColumnName));
+                    }
                 }
+                Command.Parameters.Add(SourceColumnParameter(KeyFieldName));
                 string strCommand = "Update " + TableName + " Set " + Flds +" Where " + KeyFieldName + " = @" + KeyFieldName;
                 PrepareCommand(Command, Connection, Transaction, CommandType.Text, strCommand, Parameters);
 
@@ -424,6 +441,14 @@ namespace Resources.DataBase
             }
             catch (Exception ee) { LastError = ee.Message; return false; }
         }                
+        // The adapter fills each row's value into the parameter of its column.
+        IDataParameter SourceColumnParameter(string ColumnName)
+        {
+            IDataParameter p = DBEngineFactory.GetParameter(Provider);
+            p.ParameterName = ColumnName;
+            p.SourceColumn = ColumnName;
+            return p;
+        }
         DataTable SelectData(string CommandText, int StartRow)
         {
             DataTable StackTable = null;
@@ -467,7 +492,7 @@ namespace Resources.DataBase
                     {
                         DataTable BaseRowCountTable = SelectData(TablesName, "Count(*) As RecCount", WhereConditions);
                         if (BaseRowCountTable == null) success = false;
-                        else Paging.BaseRowsCount = Convert.ToDecimal(BaseRowCountTable.Rows[0]["RecCount"]);
+                        else Paging.BaseRowsCount = System.Convert.ToDecimal(BaseRowCountTable.Rows[0]["RecCount"]);
                     }
                 }
                 if (success && Paging.PageIndex == 0)
@@ -482,7 +507,7 @@ namespace Resources.DataBase
                     string strCondSort = " " + whrCond + " Order By " + theSortStr;
                     string enter = "\r\n";
                     int startRow = Paging.PageIndex * Paging.PageSize + 1;
-                    if (startRow > Paging.BaseRowsCount) { startRow = Convert.ToInt32(Paging.BaseRowsCount - Paging.PageSize); }
+                    if (startRow > Paging.BaseRowsCount) { startRow = System.Convert.ToInt32(Paging.BaseRowsCount - Paging.PageSize); }
                     if (startRow <= 0) startRow = 1;
                     string strCommand =
             enter + "----------------------" 					+enter+
@@ -558,7 +583,7 @@ namespace Resources.DataBase
             DataTable stackTable = SelectData(TableName, "Count(*) As myCount", Condition);
             if (stackTable != null)
                 if (stackTable.Rows.Count == 1)
-                    rCount = Convert.ToInt32(stackTable.Rows[0]["myCount"]);
+                    rCount = System.Convert.ToInt32(stackTable.Rows[0]["myCount"]);
             stackTable = null;
             return rCount;
         }
@@ -681,13 +706,14 @@ namespace Resources.DataBase
                         case DataProviders.Oracle:
                         case DataProviders.MySql:
                         case DataProviders.Odbc:
+                           cmd.ExecuteNonQuery();
                            Identity = -1;
                            break;
 
                         case DataProviders.SqlServer:
                             if (cmd.CommandType == CommandType.Text)
                                 cmd.CommandText += ";select SCOPE_IDENTITY()";
-                            Identity = Convert.ToDecimal(cmd.ExecuteScalar());
+                            Identity = System.Convert.ToDecimal(cmd.ExecuteScalar());
                             break;
                         case DataProviders.VfpOleDb:
                             cmd.ExecuteNonQuery();
@@ -722,7 +748,7 @@ namespace Resources.DataBase
                 myFields += (j > 0 ? ", " : "") + FieldsSplitted[j];
                 if (Values[j] != null && Values[j].GetType() == typeof(DateTime))
                 {
-                    DateTime d = Convert.ToDateTime(Values[j]);
+                    DateTime d = System.Convert.ToDateTime(Values[j]);
                     if (d == DateTime.MinValue)
                         useTSQLExpresion = true;
                     else if (d.Year == 1900 && d.Month == 1 && d.Day == 1)

@@ -28,7 +28,7 @@ namespace Resources.Security
 
                 byte[] buffer3 = objScrypt.TransformFinalBlock(bText, 0, bText.Length);
                 oDESsp.Clear();
-                s = Convert.ToBase64String(buffer3, 0, buffer3.Length);
+                s = System.Convert.ToBase64String(buffer3, 0, buffer3.Length);
             }
             catch { s = ""; }
 			return s;
@@ -44,7 +44,7 @@ namespace Resources.Security
                 if (HashCode.Length > 16) HashCode = HashCode.Substring(0, 16);
                 if (HashCode.Length != 16) HashCode = HashCode.PadRight(16, 'R');
 
-                byte[] buffer = Convert.FromBase64String(EncriptedKey);
+                byte[] buffer = System.Convert.FromBase64String(EncriptedKey);
                 byte[] bKey = Encoding.UTF8.GetBytes(HashCode);
                 TripleDESCryptoServiceProvider oDeSsp = new TripleDESCryptoServiceProvider();
                 oDeSsp.Key = bKey;

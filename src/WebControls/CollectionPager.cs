@@ -465,7 +465,7 @@ namespace Resources.WebControls
                     argument = "1";
 
                 // Handlers may set Canceled or change NewPageIndex before it is applied.
-                PageEventArgs values = new PageEventArgs(Convert.ToInt32(argument) - 1);
+                PageEventArgs values = new PageEventArgs(System.Convert.ToInt32(argument) - 1);
                 if (PageIndexChanging != null)
                     PageIndexChanging(this, values);
                 if (!values.Canceled)
@@ -488,7 +488,7 @@ namespace Resources.WebControls
                 else if (!Validators.IsNumeric(argument))
                     values.NewPageSize = PageSize;
                 else
-                    values.NewPageSize = Convert.ToInt32(argument);
+                    values.NewPageSize = System.Convert.ToInt32(argument);
 
                 if (PageSizeChanging != null)
                     PageSizeChanging(this, values);

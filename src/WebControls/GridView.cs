@@ -47,11 +47,11 @@ namespace Resources.WebControls
                 // changed the selection without a postback.
                 string selectedIndex = HttpContext.Current.Request.Form[fldSelectedIndexClientID];
                 if (selectedIndex != null && Validators.IsNumeric(selectedIndex))
-                    SelectedIndex = Convert.ToInt32(selectedIndex);
+                    SelectedIndex = System.Convert.ToInt32(selectedIndex);
                 else
                 {
                     if (state[3] != null && Validators.IsNumeric(state[3].ToString()))
-                        SelectedIndex = Convert.ToInt32(state[3]);
+                        SelectedIndex = System.Convert.ToInt32(state[3]);
                     else
                         SelectedIndex = -1;
                 }
