@@ -72,6 +72,28 @@ namespace Resources
         /// <param name="FilesOrDirectories">فایل ها یا فولدر ها</param>
         public void Add(string[] FilesOrDirectories)
         {
+            switch (ZipMode)
+            {
+                case ZipModes.Zip:
+                    // A folder goes in under its own name, with everything under it.
+                    using (ZipArchive archive = new ZipArchive(File.Create(ZipFileName), ZipArchiveMode.Create))
+                        foreach (string FileOrDirectory in FilesOrDirectories)
+                        {
+                            string path = Path.GetFullPath(FileOrDirectory).TrimEnd(Path.DirectorySeparatorChar);
+                            string parent = Path.GetDirectoryName(path);
+                            string[] files = Directory.Exists(path) ? Directory.GetFiles(path, "*", SearchOption.AllDirectories) : new string[] { path };
+                            foreach (string file in files)
+                                archive.CreateEntryFromFile(file, file.Substring(parent.Length).TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '/'));
+                        }
+                    break;
+                case ZipModes.GZip:
+                    ZipInGZipMode(ZipFileName, FilesOrDirectories);
+                    break;
+                case ZipModes.DeflateZip:
+                    // A deflate stream holds one file.
+                    ZipInDeflateZipMode(FilesOrDirectories[0], ZipFileName);
+                    break;
+            }
         }
 
         /// <summary>
@@ -81,11 +103,51 @@ namespace Resources
         /// <param name="destinationPath">مسیر استخراج فایل ها</param>
         public void Extract(string zipFileName, string destinationPath)
         {
+            // GZip and DeflateZip restore the file under the archive's name less its extension: a.txt.gz gives a.txt.
+            string DestinationFileName = Path.Combine(destinationPath, Path.GetFileNameWithoutExtension(zipFileName));
+            switch (ZipMode)
+            {
+                case ZipModes.Zip:
+                    ZipFile.ExtractToDirectory(zipFileName, destinationPath);
+                    break;
+                case ZipModes.GZip:
+                    Directory.CreateDirectory(destinationPath);
+                    ExtractInGZipMode(zipFileName, DestinationFileName);
+                    break;
+                case ZipModes.DeflateZip:
+                    Directory.CreateDirectory(destinationPath);
+                    ExtractInDeflateZipMode(zipFileName, DestinationFileName);
+                    break;
+            }
         }
 
 
         private void ZipInGZipMode(string zipFileName, string[] sourceFiles)
         {
+            byte[] iBuffer = null;
+
+            using (FileStream NewStream = File.Create(zipFileName))
+            {
+                // The GZipStream must be disposed before NewStream so its final block is flushed into the file.
+                using (GZipStream compressionStream = new GZipStream(NewStream, CompressionMode.Compress))
+                {
+                    // The files go one after another into the one compressed stream, as gzip joins them.
+                    foreach (string SourceFileName in sourceFiles)
+                    {
+                        using (FileStream OriginalStream = File.Open(SourceFileName, FileMode.Open))
+                        {
+                            iBuffer = new byte[OriginalStream.Length];
+                            int bytesRead;
+
+                            while ((bytesRead = OriginalStream.Read(iBuffer, 0, iBuffer.Length)) != 0)
+                            {
+                                compressionStream.Write(iBuffer, 0, bytesRead);
+                            }
+                        }
+                    }
+                }
+                iBuffer = null;
+            }
         }
 
         private void ExtractInGZipMode(string SourceFileName, string DestinationFileName)
