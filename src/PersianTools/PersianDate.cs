@@ -12,8 +12,6 @@ namespace Resources.PersianTools
         private bool _isValid;
         private DateTime _baseDateTime;
 
-        public PersianDate(string date) : this(date, DateTypes.Persian) { }
-
         public PersianDate(string date, DateTypes dateType)
         {
             calendar = GetCalendar(dateType);

@@ -99,6 +99,11 @@ namespace Resources.WebControls
                 File.Delete(ScannedImageTempUrl);
         }
         public string FileType = "";
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Page.ClientScript.RegisterClientScriptInclude("Resources_Ajax", Page.ClientScript.GetWebResourceUrl(typeof(CyvadorCommunicationFramework), "Resources.Ajax.js"));
+        }
         protected override void Render(HtmlTextWriter writer)
         {
             StringBuilder script = new StringBuilder();

@@ -45,7 +45,7 @@ namespace Resources.WebControls {
 				// An empty box counts as valid; Mandatory is only used as a CSS class here.
 				if (Text == "")
 					return true;
-				persianDate = new PersianDate(Text);
+				persianDate = new PersianDate(Text, DateType);
 				return persianDate.IsValid;
 			}
 		}
@@ -54,8 +54,6 @@ namespace Resources.WebControls {
         public DateTime? SelectedDateTime {
             get {
                 if (IsValid && Text != "") {
-                    // IsValid parses with the default date type, while this line parses with
-                    // DateType.
                     persianDate = new PersianDate(Text, DateType);
                     return persianDate.BaseDateTime;
                 }

@@ -1,6 +1,8 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Resources.PersianTools;
@@ -166,6 +168,42 @@ namespace Resources.Tests
 
             html = WebHost.Instance.Run(Scanner, WebHost.PostBack(html, "scan=" + Guid.NewGuid()));
             Assert.Contains("[FalseFalse]", html);
+        }
+    
+        [Fact]
+        public void GregorianDateBoxKeepsTheSelectedDate()
+        {
+            DateTextBox box = new DateTextBox { DateType = DateTypes.Gregorian };
+            box.SelectedDateTime = new DateTime(2024, 12, 31);
+            Assert.Equal("2024/12/31", box.Text);
+            Assert.True(box.IsValid);
+            Assert.Equal(new DateTime(2024, 12, 31), box.SelectedDateTime);
+        }
+
+        static Page ClientFiles()
+        {
+            return PageWith(new NumericBox { ID = "amount" }, new DateTextBox { ID = "date" }, new CyvadorCommunicationFramework { ID = "scan" });
+        }
+
+        [Fact]
+        public void ClientFilesThatControlsAskForAreServed()
+        {
+            string html = WebHost.Instance.Run(ClientFiles, null);
+            StringBuilder served = new StringBuilder();
+            foreach (Match url in Regex.Matches(html, "/WebResource.axd\\?([^\"]+)"))
+            {
+                string contentType;
+                string body = WebHost.Instance.Get("WebResource.axd", url.Groups[1].Value.Replace("&amp;", "&"), out contentType);
+                served.Append("[" + contentType + "]" + (contentType == "image/png" ? "" : body));
+            }
+            string files = served.ToString();
+            Assert.Contains("[text/javascript]// NumericBox", files);
+            Assert.Contains("function AttachNumericBoxCheckEvent(id)", files);
+            foreach (string function in new[] { "DateTextBox_OnFocus(box, showCalendar)", "DateTextBox_KeyPressed(box, e)", "DateTextBox_Validate(box, e)", "DateTextBox_ShowCalendar(box, position)" })
+                Assert.Contains("function " + function, files);
+            Assert.Contains("[text/html]<!DOCTYPE html>", files);
+            Assert.Contains("[image/png]", files);
+            Assert.Contains("function Ajax(element, callback, args)", files);
         }
     }
 }
