@@ -18,6 +18,7 @@ namespace Resources.Tests
         static readonly Lazy<WebHost> instance = new Lazy<WebHost>(() =>
         {
             Directory.CreateDirectory(Path.Combine(Site, "bin"));
+            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(Site, "web.config"));
             foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
                 File.Copy(dll, Path.Combine(Site, "bin", Path.GetFileName(dll)));
             return (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", Site);
@@ -39,6 +40,24 @@ namespace Resources.Tests
             page.ProcessRequest(context);
             context.Response.Flush();
             return output.ToString();
+        }
+
+        /// <summary>
+        /// Hands handle the request of a postback of the url-encoded form, as a page's code would.
+        /// </summary>
+        public string Handle(Func<HttpRequest, string> handle, string form, string query)
+        {
+            HttpContext context = new HttpContext(new Request("default.aspx", query, new StringWriter(), form));
+            HttpContext.Current = context;
+            return handle(context.Request);
+        }
+
+        /// <summary>
+        /// Runs steps in the application.
+        /// </summary>
+        public string Call(Func<string> steps)
+        {
+            return steps();
         }
 
         /// <summary>
