@@ -69,22 +69,9 @@ namespace Resources
             return Call(() => new WebService().bpReversalRequest(terminalID, userName, userPassword, orderID, saleOrderID, saleReferenceID));
         }
 
-        /// <summary>
-        /// [0] is "0" on success, else the bank's code; [1] is what follows "0," on success (the RefId of a
-        /// pay request), else the code's caption.
-        /// </summary>
         private static String[] Call(Func<string> webMethod)
         {
-            try
-            {
-                string answer = webMethod();
-                string code = answer.Split(',')[0];
-                return new String[] { code, code == "0" ? answer.Substring(code.Length).TrimStart(',') : getErrorCaption(code) };
-            }
-            catch (Exception Ex)
-            {
-                return new String[] { "-1", Ex.Message };
-            }
+            return OnlineBank.GatewayCall(webMethod, getErrorCaption);
         }
 
         internal static string getErrorCaption(string ResCode)

@@ -71,20 +71,9 @@ namespace Resources
             });
         }
 
-        /// <summary>
-        /// [0] is "0" on success, else the gateway's status; [1] is the status's caption.
-        /// </summary>
         private static String[] Call(Func<byte> webMethod)
         {
-            try
-            {
-                string status = webMethod().ToString();
-                return new String[] { status, status == "0" ? "" : getErrorCaption(status) };
-            }
-            catch (Exception Ex)
-            {
-                return new String[] { "-1", Ex.Message };
-            }
+            return OnlineBank.GatewayCall(() => webMethod().ToString(), getErrorCaption);
         }
 
         internal static string getErrorCaption(string ResCode)

@@ -221,6 +221,25 @@ public class OnlineBank
     }
 
     /// <summary>
+    /// A call to a gateway's web service: [0] is "0" on success, else the bank's code; [1] is what follows
+    /// "0," on success (the reference of a pay request), else the code's caption; a call that fails gives
+    /// "-1" and its message.
+    /// </summary>
+    internal static string[] GatewayCall(Func<string> webMethod, Func<string, string> caption)
+    {
+        try
+        {
+            string answer = webMethod();
+            string code = answer.Split(',')[0];
+            return new string[] { code, code == "0" ? answer.Substring(code.Length).TrimStart(',') : caption(code) };
+        }
+        catch (Exception Ex)
+        {
+            return new string[] { "-1", Ex.Message };
+        }
+    }
+
+    /// <summary>
     /// The page that sends the payer to a bank's gateway, as BankPasargad.WebService.setSendingData builds it.
     /// </summary>
     internal static string GatewayForm(string bankName, string method, string action, NameValueCollection fields)

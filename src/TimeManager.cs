@@ -5,13 +5,13 @@ namespace Resources
     /// </summary>
     public class TimeManager
     {
-        public int Hour { get; private set; }
-        public int Minute { get; private set; }
+        private readonly int hour;
+        private readonly int minute;
 
         public TimeManager(int hour, int minute)
         {
-            Hour = hour;
-            Minute = minute;
+            this.hour = hour;
+            this.minute = minute;
         }
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace Resources
         /// </summary>
         public override string ToString()
         {
-            return Hour.ToString("00") + ":" + Minute.ToString("00");
+            return hour.ToString("00") + ":" + minute.ToString("00");
         }
     }
 }

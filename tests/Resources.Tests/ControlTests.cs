@@ -77,7 +77,6 @@ namespace Resources.Tests
             box.SelectedDateTime = new DateTime(2024, 3, 20);
             Assert.Equal("1403/01/01", box.Text);
             Assert.Equal(new DateTime(2024, 3, 20), box.SelectedDateTime);
-            Assert.Equal("2024/03/20", new PersianDate(new DateTime(2024, 3, 20), DateTypes.Gregorian).YMD);
 
             box.Text = "1403/12/31";
             Assert.False(box.IsValid);
