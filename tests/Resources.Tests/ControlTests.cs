@@ -13,7 +13,7 @@ namespace Resources.Tests
 {
     public class ControlTests
     {
-        static Page PageWith(params Control[] controls)
+        internal static Page PageWith(params Control[] controls)
         {
             Page page = new Page();
             HtmlForm form = new HtmlForm { ID = "form" };

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Web.UI;
-using System.Web.UI.HtmlControls;
 using Resources.WebControls;
 using Xunit;
 
@@ -21,12 +20,9 @@ namespace Resources.Tests
 
         static Page Grid()
         {
-            Page page = new Page();
-            HtmlForm form = new HtmlForm();
             GridView grid = new GridView { ID = "grid", SelectOnClick = true, AutoPostBackOnSelect = true };
             grid.SelectedRowStyle.CssClass = "picked";
-            page.Controls.Add(form);
-            form.Controls.Add(grid);
+            Page page = ControlTests.PageWith(grid);
             page.Load += delegate
             {
                 if (!page.IsPostBack)
@@ -55,13 +51,9 @@ namespace Resources.Tests
 
         static Page Pager()
         {
-            Page page = new Page();
-            HtmlForm form = new HtmlForm();
             CollectionPager pager = new CollectionPager { ID = "pager", PageSize = 10 };
             Repeater list = new Repeater { ID = "list" };
-            page.Controls.Add(form);
-            form.Controls.Add(pager);
-            form.Controls.Add(list);
+            Page page = ControlTests.PageWith(pager, list);
             pager.PageSizeChanged += delegate { };
             page.PreRender += delegate
             {
