@@ -332,7 +332,7 @@ namespace Resources.DataBase
         }
         public int Exists(string TableName, string WhereCondition)
         {
-            if (this.Provider == DataProviders.VfpOleDb)
+            if (this.Provider != DataProviders.SqlServer)
             {
                 int res = CountOf(TableName, WhereCondition);
                 if (res < 0)
@@ -679,7 +679,11 @@ namespace Resources.DataBase
                             adp4 = null;
                             break;
                         default:
-                            StackTable = null;
+                            DbDataAdapter adp5 = (DbDataAdapter)DBEngineFactory.GetDataAdapter(Provider);
+                            adp5.SelectCommand = (DbCommand)Command;
+                            adp5.Fill(StackTable);
+                            adp5.Dispose();
+                            adp5 = null;
                             break;
                     }
                 return true;

@@ -1,11 +1,13 @@
 using System;
 using System.Configuration;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Web;
+using System.Web.UI;
 using Resources.DataBase;
 using Xunit;
 
@@ -154,45 +156,56 @@ namespace Resources.Tests
         }
 
         /// <summary>
-        /// The page a bank sends the payer back to, with OnlineBank's tables in a SQLite file.
+        /// OnlineBank's tables in a new SQLite file, with Mellat enabled.
         /// </summary>
-        static string EndPayment(HttpRequest request)
+        static string OnlineBankDatabase()
         {
             string connection = "Driver=SQLite3;Database=" + Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
             Engine db = new Engine(DataProviders.Odbc, connection);
             db.ExecuteQuery("Create Table OnlineBanks (BankType Integer, Authentication Text, Enabled Integer, NextOrderID Integer)");
             db.ExecuteQuery("Create Table OnlineSettlements (OnlineSettlementId Integer Primary Key, BankType Integer, OrderID Integer, PaymentRefID Text, Name Text, Family Text, TelNo Text,"
                 + " Amount Integer, TaxPercent Integer, TotalAmount Integer, Des Text, PaymentKind Integer, Status Integer, StartDateTime Text, EndDateTime Text, SaleOrderID Integer, SaleReferenceID Integer)");
-            db.InsertData("OnlineBanks", "BankType,Authentication,Enabled,NextOrderID", 1, Security.Cryptography.Encrypt("123,user,pass"), 1, 1);
-            db.ClearParameters();
-            db.InsertData("OnlineSettlements", "BankType,OrderID,PaymentRefID,Name,Family,Amount,TaxPercent,TotalAmount,PaymentKind,Status,StartDateTime",
-                1, long.Parse(request.QueryString["OrderID"]), request.Form["RefId"], "Ali", "Rezaei", 25000, 0, 25000, 2, 0, DateTime.Now);
+            db.InsertData("OnlineBanks", "BankType,Authentication,Enabled,NextOrderID", 1, Security.Cryptography.Encrypt("123,user,pass"), 1, Interlocked.Increment(ref nextOrder));
+            db.Dispose();
+            return connection;
+        }
 
+        /// <summary>
+        /// A site's page starts the payment; the payer pays at the gateway, which sends them back to the page
+        /// that ends it.
+        /// </summary>
+        static string MellatPaymentStartsAndEnds()
+        {
+            string connection = OnlineBankDatabase();
+            OnlineBank.BankResult started = null;
+            string html = new WebHost().Run(() =>
+            {
+                Page page = new Page();
+                string submit;
+                page.Load += delegate { started = new OnlineBank(OnlineBank.BankTypes.Mellat, DataProviders.Odbc, connection).StartPayRequest(out submit, "Ali", "Rezaei", "0912", 25000, 0, "", "", 2, 4); };
+                return page;
+            }, null);
+            Engine db = new Engine(DataProviders.Odbc, connection);
+            DataRow row = db.SelectData("OnlineSettlements", "OrderID,PaymentRefID,Status,TotalAmount", "").Rows[0];
+            string form = "<form method=\"post\" action=\"https://bpm.shaparak.ir/pgwchannel/startpay.mellat\" name=\"form1\" id=\"form1\"><input type=\"hidden\" name=\"RefId\" value=\"" + started.refID + "\" />";
+            string result = string.Join(" ", started.OprDone, html.Contains(form), started.refID == (string)row["PaymentRefID"], row["Status"], row["TotalAmount"]);
+
+            string saleReference = Gateways.MarkPaid("mellat", started.refID);
             string bankName, name, family, followUp, warning;
             long settlement, amount, total;
             int kind;
             int? operation;
-            bool done = OnlineBank.PrepareEndPayRequest(request, DataProviders.Odbc, connection, out bankName, out name, out family,
-                out settlement, out amount, out total, out followUp, out kind, out operation, out warning);
+            result += "|" + new WebHost().Handle(request => OnlineBank.PrepareEndPayRequest(request, DataProviders.Odbc, connection, out bankName, out name, out family,
+                out settlement, out amount, out total, out followUp, out kind, out operation, out warning) + " " + name + " " + amount + " " + (followUp == saleReference) + " " + kind + " " + operation + warning,
+                "RefId=" + started.refID + "&ResCode=0&SaleOrderId=" + row["OrderID"] + "&SaleReferenceId=" + saleReference, "BankType=1&OrderID=" + row["OrderID"] + "&OprID=4");
             db.ClearParameters();
-            return done + " " + name + " " + amount + " " + followUp + " " + kind + " " + operation + warning
-                + " status " + db.ExecuteScalar(System.Data.CommandType.Text, "Select Status From OnlineSettlements");
-        }
-
-        static string MellatPaymentEnds()
-        {
-            long order = Interlocked.Increment(ref nextOrder);
-            string html;
-            string refID = new BankMellat().bpPayRequest(out html, ref order, 25000, "", "")[1];
-            string saleReference = Gateways.MarkPaid("mellat", refID);
-            return new WebHost().Handle(EndPayment, "RefId=" + refID + "&ResCode=0&SaleOrderId=" + order + "&SaleReferenceId=" + saleReference,
-                "BankType=1&OrderID=" + order + "&OprID=4").Replace(saleReference, "(sale reference)");
+            return result + " status " + db.ExecuteScalar(CommandType.Text, "Select Status From OnlineSettlements");
         }
 
         [Fact]
-        public void OnlineBankSettlesAPaidMellatPayment()
+        public void OnlineBankStartsAMellatPaymentAndSettlesItOncePaid()
         {
-            Assert.Equal("True Ali 25000 (sale reference) 2 4 status " + (int)OnlineBank.StatusOptions.Settlemented, Run(MellatPaymentEnds));
+            Assert.Equal("True True True 0 25000|True Ali 25000 True 2 4 status " + (int)OnlineBank.StatusOptions.Settlemented, Run(MellatPaymentStartsAndEnds));
         }
     }
 }

@@ -41,6 +41,17 @@ namespace Resources.Tests
         }
 
         [Fact]
+        public void ExistsTellsWhetherARowMeetsTheCondition()
+        {
+            Assert.True(db.InsertData("People", "Id,Name,Age", 1, "Ali", 30), db.LastError);
+            db.AddParameters("Name", "Ali");
+            Assert.Equal(1, db.Exists("People", "Name = @Name"));
+            db.ClearParameters();
+            db.AddParameters("Name", "Sara");
+            Assert.Equal(0, db.Exists("People", "Name = @Name"));
+        }
+
+        [Fact]
         public void UpdatesAndDeletesMatchingRows()
         {
             decimal identity = 0;
