@@ -45,9 +45,10 @@ namespace Resources.WebControls {
 			// The string is indexed by key code minus 32, so its position 0 corresponds to the
 			// space key.
 			str.AppendLine("     var fa =' !\"#$%،گ)(×+و-./0123456789:ك,=.؟@ِذ}ىُيلا÷ـ،/’د×؛َءٍف‘{ًْإ~جژچ^_پشذزيثبلاهتنمئدخحضقسفعرصطغظ<|>ّ'.charCodeAt(key-32);");
-            str.AppendLine("     if (window.event)");
-            // With window.event the key code can be replaced in place. Otherwise the mapped
-            // character is inserted at the caret by hand and the original keypress is cancelled.
+            str.AppendLine("     if (typeof field.selectionStart != 'number')");
+            // Where the field has no caret position (old IE), the key code can be replaced in place.
+            // Otherwise the mapped character is inserted at the caret by hand and the original
+            // keypress is cancelled: current browsers can't write the key code.
             str.AppendLine("         e.keyCode=fa;");
             str.AppendLine("     else{");
 			str.AppendLine("         var iStart = field.selectionStart;");
