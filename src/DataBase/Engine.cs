@@ -110,7 +110,7 @@ namespace Resources.DataBase
                 try
                 { Connection.Open(); }
                 catch (Exception ee) { LastError = ee.Message; }
-                if(Provider == DataProviders.VfpOleDb)
+                if(Provider == DataProviders.VfpOleDb && Connection.State == ConnectionState.Open)
                     this.ExecuteQuery("Set Null Off");
             }
         }
@@ -400,6 +400,7 @@ namespace Resources.DataBase
                     return true;
                 }
                 catch (Exception ee) { LastError = ee.Message; return false; }
+                finally { bulkCopy.Close(); }
             }
             else
                 throw new Exception("BulkCopy For " + Provider.ToString() + "  is not implemented.");
@@ -638,7 +639,10 @@ namespace Resources.DataBase
             IDbCommand cmd = DBEngineFactory.GetCommand(Provider);
             PrepareCommand(cmd, Connection, Transaction, CommandType.Text, commandText, Parameters);
 
-            return ExecuteStatement(cmd);
+            bool result = ExecuteStatement(cmd);
+            cmd.Parameters.Clear(); // Remove parameters for reusing purpose
+            cmd.Dispose();
+            return result;
         }
         // Helper methods
         bool ExecuteStatement(IDbCommand cmd, ref DataTable StackTable)

@@ -122,10 +122,10 @@ namespace Resources.IO
             catch (InvalidOperationException)
             {	// ... File is not properly formatted.
             }
-
-            // Dispose is skipped if Fill throws anything other than InvalidOperationException,
-            // because it is not inside a finally block.
-            adapter.Dispose();
+            finally
+            {
+                adapter.Dispose();
+            }
             return dataTable;
         }
     }

@@ -61,6 +61,7 @@ namespace Resources.Tests
 
             db.ClearParameters();
             db.AddParameters("Id", 2);
+            Assert.True(db.ExecuteQuery("Update People Set Age = 26 Where Id = @Id"), db.LastError);
             Assert.True(db.UpdateData("People", "Id = @Id", "Name", "Sara"), db.LastError);
             db.ClearParameters();
             Assert.Equal("Sara", db.ExecuteScalar(CommandType.Text, "Select Name From People Where Id = 2"));
