@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace Resources
 {
@@ -64,8 +65,8 @@ namespace Resources
             int sum = 0;
             string newCode;
             // Codes of 8 or 9 digits are accepted and padded to 10 with leading zeros; a leading
-            // "000" before padding is rejected.
-            if (cLen < 8 || !IsNumeric(NationalCode))
+            // "000" before padding is rejected, and so is anything but 8 to 10 digits.
+            if (cLen < 8 || cLen > 10 || !Regex.IsMatch(NationalCode, "^[0-9]+$"))
                 IsValid = false;
             else if (NationalCode.StartsWith("000"))
                 IsValid = false;

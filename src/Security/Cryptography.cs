@@ -19,6 +19,7 @@ namespace Resources.Security
                 if (HashCode.Length != 16) HashCode = HashCode.PadRight(16, 'R');
 
                 byte[] bKey = Encoding.UTF8.GetBytes(HashCode);
+                Array.Resize(ref bKey, 16); // a key with non-ASCII letters has more bytes than letters
                 byte[] bText = Encoding.UTF8.GetBytes(YourData);
                 TripleDESCryptoServiceProvider oDESsp = new TripleDESCryptoServiceProvider();
                 oDESsp.Key = bKey;
@@ -46,6 +47,7 @@ namespace Resources.Security
 
                 byte[] buffer = System.Convert.FromBase64String(EncriptedKey);
                 byte[] bKey = Encoding.UTF8.GetBytes(HashCode);
+                Array.Resize(ref bKey, 16); // a key with non-ASCII letters has more bytes than letters
                 TripleDESCryptoServiceProvider oDeSsp = new TripleDESCryptoServiceProvider();
                 oDeSsp.Key = bKey;
                 oDeSsp.Mode = CipherMode.ECB;

@@ -19,8 +19,9 @@ namespace Resources.Security{
 			if (string.IsNullOrEmpty(WebTraceCode) || WebTraceCode.Length < 3)
 				return -1;
 			// Undoes the pairwise character swap applied by EnCode; the swap is its own inverse,
-			// so the same routine serves both directions.
-			WebTraceCode=ConvertStr2(WebTraceCode);
+			// so the same routine serves both directions. EnCode writes upper case only, so a code
+			// typed in lower case is read in upper case.
+			WebTraceCode=ConvertStr2(WebTraceCode.ToUpper());
 
 			int WebTraceCodeAsInt=-1;
             // The last three characters are the checksum; the rest is the base-36 payload.

@@ -47,7 +47,8 @@ namespace Resources.WebControls {
 			// 00:00 is rejected as invalid, so midnight cannot be entered.
 			if (Hour == 0 && Minute == 0) 
 				return false;
-			return true;
+			// The text must read as the time that Hour and Minute give: "25:10" or "12:5_" does not.
+			return new TimeManager(Hour, Minute).ToString() == str;
 		} }
 		private string EmptyStr { get { return "__:__"; } }
 		public new string Text {
@@ -63,9 +64,8 @@ namespace Resources.WebControls {
 		}
 		public TimeManager SelectedTime {
 			get {
-				// SelectedTime is non-null even for an empty box, because IsValid returns true
-				// when the box is empty.
-				if (IsValid)
+				// An empty box is valid and selects no time.
+				if (IsValid && Text != "")
 					return new TimeManager(Hour, Minute);
 				else
 					return null;

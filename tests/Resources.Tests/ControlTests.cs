@@ -63,9 +63,10 @@ namespace Resources.Tests
 
             box.SelectedTime = null;
             Assert.Equal("", box.Text);
-            Assert.Equal("00:00", box.SelectedTime.ToString());
+            Assert.Null(box.SelectedTime);
             box.Text = "25:10";
             Assert.Equal(0, box.Hour);
+            Assert.Null(box.SelectedTime);
             box.Text = "00:00";
             Assert.Null(box.SelectedTime);
         }

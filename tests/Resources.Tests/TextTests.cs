@@ -17,6 +17,9 @@ namespace Resources.Tests
             Assert.True(Validators.IsValidNationalCode("12345679"));
             Assert.False(Validators.IsValidNationalCode("0001234567"));
             Assert.False(Validators.IsValidNationalCode("12a4567890"));
+            // Only 8 to 10 plain digits are a code.
+            Assert.False(Validators.IsValidNationalCode("00123456790"));
+            Assert.False(Validators.IsValidNationalCode("12,345,679"));
         }
 
         [Fact]
@@ -68,6 +71,7 @@ namespace Resources.Tests
         {
             string code = WebTraceCodes.EnCode(12345);
             Assert.Equal(12345, WebTraceCodes.DeCode(code));
+            Assert.Equal(12345, WebTraceCodes.DeCode(code.ToLower()));
             Assert.Equal(-1, WebTraceCodes.DeCode(code + "1"));
             Assert.Equal(-1, WebTraceCodes.DeCode("AB"));
         }
@@ -79,6 +83,7 @@ namespace Resources.Tests
             Assert.Equal("123,user,pass", Cryptography.Decrypt(secret));
             Assert.NotEqual("123,user,pass", Cryptography.Decrypt(secret, "another key"));
             Assert.Equal("متن", Cryptography.Decrypt(Cryptography.Encrypt("متن", "k"), "k"));
+            Assert.Equal("متن", Cryptography.Decrypt(Cryptography.Encrypt("متن", "کلید"), "کلید"));
             Assert.Equal("", Cryptography.Decrypt("not base64!"));
         }
     }
