@@ -50,13 +50,14 @@ namespace Resources
             {
                 //---------------- Read Xml file  -------------          
                 XmlDocument xd = new XmlDocument();
-                xd.LoadXml(resultvalue);
+                try { xd.LoadXml(resultvalue); }
+                catch (XmlException) { } // not XML, such as an error page: no result, so the payment is refused
 
                 XmlNodeList valuelist = xd.GetElementsByTagName("result");
                 XmlNodeList valuelist2 = xd.GetElementsByTagName("traceNumber");
                 XmlNodeList valuelist3 = xd.GetElementsByTagName("referenceNumber");
 
-                ResCode = valuelist[0].InnerText;
+                ResCode = valuelist.Count > 0 ? valuelist[0].InnerText : "";
             }
 
             //بررسی داده های بازگشتی
@@ -114,10 +115,12 @@ namespace Resources
             webReq.ContentLength = encodedBytes.Length;
             Stream dataStream = webReq.GetRequestStream();
             dataStream.Write(encodedBytes, 0, encodedBytes.Length);
+            dataStream.Close();
 
             HttpWebResponse webRes = (HttpWebResponse)webReq.GetResponse();
             StreamReader httpWebStreamReader = new StreamReader(webRes.GetResponseStream());
             string result = httpWebStreamReader.ReadToEnd();
+            webRes.Close();
 
 
             return result;

@@ -395,7 +395,7 @@ namespace Resources.WebControls
             ///نشانی و کوئری استرینگ صفحه جاری
             if (string.IsNullOrEmpty(_AbsolutePath))
             {
-                _AbsolutePath = currentPage.Request.Url.ToString();
+                _AbsolutePath = currentPage.Request.Url.AbsoluteUri;
                 int index = _AbsolutePath.IndexOf('?');
                 if (index > -1)
                 {
@@ -408,7 +408,7 @@ namespace Resources.WebControls
                     {
                         string[] itm = item.Split('=');
                         string strippedItem = itm[0].Trim().ToLower();
-                        if (!(strippedItem.StartsWith("page") || strippedItem.StartsWith("size")))
+                        if (!(strippedItem == "page" || strippedItem == "size"))
                             QueryString += (string.IsNullOrEmpty(QueryString) ? "" : "&") + item;
                     }
                 }

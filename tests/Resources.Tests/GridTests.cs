@@ -96,10 +96,10 @@ namespace Resources.Tests
         [Fact]
         public void RedirectPagerReadsAndWritesPageInTheUrl()
         {
-            string html = WebHost.Instance.Run(RedirectPager, null, "x=1&page=12&size=3");
+            string html = WebHost.Instance.Run(RedirectPager, null, "x=1&q=%22a%22&page=12&size=3");
             Assert.Contains("Page <b>12</b> Of <b>12</b>", html);
-            Assert.Contains("<a href=\"http://127.0.0.1/default.aspx?x=1&SIZE=3&PAGE=10\">...</a>", html);
-            Assert.Contains("<a href=\"http://127.0.0.1/default.aspx?x=1&SIZE=3&PAGE=11\">11</a>", html);
+            Assert.Contains("<a href=\"http://127.0.0.1/default.aspx?x=1&q=%22a%22&SIZE=3&PAGE=10\">...</a>", html);
+            Assert.Contains("<a href=\"http://127.0.0.1/default.aspx?x=1&q=%22a%22&SIZE=3&PAGE=11\">11</a>", html);
         }
     }
 }
