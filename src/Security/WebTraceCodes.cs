@@ -21,7 +21,7 @@ namespace Resources.Security{
 			// Undoes the pairwise character swap applied by EnCode; the swap is its own inverse,
 			// so the same routine serves both directions. EnCode writes upper case only, so a code
 			// typed in lower case is read in upper case.
-			WebTraceCode=ConvertStr2(WebTraceCode.ToUpper());
+			WebTraceCode=Unscramble(WebTraceCode.ToUpper());
 
 			int WebTraceCodeAsInt=-1;
             // The last three characters are the checksum; the rest is the base-36 payload.
@@ -49,7 +49,7 @@ namespace Resources.Security{
 			// compares against the payload after the swap is undone. Example: an input of 0 gives
 			// 0 XOR 173 = 173, which is "4T".
 			WebTraceCodeAsStr+=StrBitSum(WebTraceCodeAsStr.ToUpper());
-			return ConvertStr1(WebTraceCodeAsStr);
+			return Scramble(WebTraceCodeAsStr);
 		}
 
 		/// <summary>
@@ -72,8 +72,8 @@ namespace Resources.Security{
 			}
 			return result.TrimEnd();
         }
-		private static string ConvertStr1(string str){
-			return Reverse(str);
+		private static string Scramble(string str){
+			return SwapPairs(str);
 		}
 
 		/// <summary>
@@ -81,7 +81,7 @@ namespace Resources.Security{
 		/// </summary>
 		/// <param name="str"></param>
 		/// <returns></returns>
-		private static string Reverse(string str){
+		private static string SwapPairs(string str){
 			StringBuilder result=new StringBuilder("");
 			int strLen=str.Length;
 			char[] strChrArray=str.ToCharArray();
@@ -145,7 +145,6 @@ namespace Resources.Security{
 		private static string StrBitSum(string str){
 			int bitSumProduct=0;
 			string returnStr="";
-			int x=str.Length;
 			foreach(char chr in str.ToCharArray())
 				bitSumProduct+=BitSum(chr);
 
@@ -159,24 +158,24 @@ namespace Resources.Security{
 
 		private static int BitSum(char chr){
 			int chrAsInt=System.Convert.ToInt32(chr);
-			int branch1,branch2,branch3,branch4,branch5,branch6,branch7,branch0;
+			int bit1,bit2,bit3,bit4,bit5,bit6,bit7,bit0;
 			// Padding to 8 bits assumes character codes below 256; a wider code gives a longer
 			// binary string, and only its first eight digits are summed.
 			string binaryChr=System.Convert.ToString(chrAsInt,2).PadLeft(8,'0');
-			branch1=System.Convert.ToInt32(binaryChr.Substring(0,1));
-			branch2=System.Convert.ToInt32(binaryChr.Substring(1,1));
-			branch3=System.Convert.ToInt32(binaryChr.Substring(2,1));
-			branch4=System.Convert.ToInt32(binaryChr.Substring(3,1));
-			branch5=System.Convert.ToInt32(binaryChr.Substring(4,1));
-			branch6=System.Convert.ToInt32(binaryChr.Substring(5,1));
-			branch7=System.Convert.ToInt32(binaryChr.Substring(6,1));
-			branch0=System.Convert.ToInt32(binaryChr.Substring(7,1));
+			bit1=System.Convert.ToInt32(binaryChr.Substring(0,1));
+			bit2=System.Convert.ToInt32(binaryChr.Substring(1,1));
+			bit3=System.Convert.ToInt32(binaryChr.Substring(2,1));
+			bit4=System.Convert.ToInt32(binaryChr.Substring(3,1));
+			bit5=System.Convert.ToInt32(binaryChr.Substring(4,1));
+			bit6=System.Convert.ToInt32(binaryChr.Substring(5,1));
+			bit7=System.Convert.ToInt32(binaryChr.Substring(6,1));
+			bit0=System.Convert.ToInt32(binaryChr.Substring(7,1));
 
 			// Each character contributes its count of set bits times 678.
-			return ((branch1 + branch3 + branch5 + branch7 + branch2 + branch4 + branch6 + branch0)*678);
+			return ((bit1 + bit3 + bit5 + bit7 + bit2 + bit4 + bit6 + bit0)*678);
 		}
-		private static string ConvertStr2(string str){
-			return Reverse(str);
+		private static string Unscramble(string str){
+			return SwapPairs(str);
 		}
 	}
 }
