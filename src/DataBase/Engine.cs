@@ -18,7 +18,7 @@ namespace Resources.DataBase
         IDbDataAdapter _idbdataAdapter;
         IDbCommand _idbCommand;
         DataProviders _provider;
-        string _connectionConnection;
+        string _connectionString;
         string _lasterror;
         string ParamPreDefiner = "@";
         int _idbTransactionCount = 0;
@@ -74,8 +74,8 @@ namespace Resources.DataBase
         }
         public string ConnectionString
         {
-            get { return _connectionConnection; }
-            set { _connectionConnection = value; }
+            get { return _connectionString; }
+            set { _connectionString = value; }
         }
         public IDbCommand Command
         {
@@ -436,7 +436,7 @@ namespace Resources.DataBase
                 DataSet ds=new DataSet();
                 ds.Tables.Add(dataTable);
                 da.TableMappings.Add("Table", TableName);
-                int count=da.Update(ds);
+                da.Update(ds);
 
                 return true;
             }
