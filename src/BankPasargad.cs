@@ -8,11 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 
 using System.IO;
-
-using System.IO;
 using System.Net;
-using System.Web;
-using System.Text;
 
 namespace Resources
 {
@@ -38,9 +34,6 @@ namespace Resources
 
             string resultvalue = ReadPaymentResult(request);
 
-            Xml output = new Xml();
-            output.DocumentContent = resultvalue;
-
             if (resultvalue == "")
             {
                 RetrieveResult = false;
@@ -54,8 +47,6 @@ namespace Resources
                 catch (XmlException) { } // not XML, such as an error page: no result, so the payment is refused
 
                 XmlNodeList valuelist = xd.GetElementsByTagName("result");
-                XmlNodeList valuelist2 = xd.GetElementsByTagName("traceNumber");
-                XmlNodeList valuelist3 = xd.GetElementsByTagName("referenceNumber");
 
                 ResCode = valuelist.Count > 0 ? valuelist[0].InnerText : "";
             }
@@ -73,8 +64,8 @@ namespace Resources
             //ستفاده باید باشد که خود پرداخت میشود  SqlParameter استفاده نمایید  در غیر این صورت از SaleOrderID,SaleReferenceID جهت ذخیره سازی پارامترهای
             if (RetrieveResult)
             {
-                RefID = (RefID).Replace("'", "").Replace(";", "").Replace("--", "");
-                ResCode = (ResCode).Replace("'", "").Replace(";", "").Replace("--", "");
+                RefID = RefID.Replace("'", "").Replace(";", "").Replace("--", "");
+                ResCode = ResCode.Replace("'", "").Replace(";", "").Replace("--", "");
 
                 Int64.TryParse(iN, out SaleOrderID);
                 Int64.TryParse(tref, out SaleReferenceID);
