@@ -154,13 +154,13 @@ namespace Resources.WebControls
         /// Defaults: page index 0, page size 10, no key field, paging allowed.
         /// </summary>
         private PagingSetting _pagingsetting = new PagingSetting(0,10,"",true);
-        private bool _pagingsettinprepared = false;
+        private bool _pagingsettingprepared = false;
         [Bindable(false)]
         public PagingSetting pagingSetting
         {
             get
             {
-                if (!_pagingsettinprepared)
+                if (!_pagingsettingprepared)
                     PreparePagingSetting();
                 return _pagingsetting;
             }
@@ -181,7 +181,7 @@ namespace Resources.WebControls
             if (RedirectMode)
             {
                 //شرط این که سابقه ایجاد شده است
-                _pagingsettinprepared = true;
+                _pagingsettingprepared = true;
                 ///تغییر سایزهای پیشمار و گرفتن اندیش فعلی صفحه بندی در صورت تغییر وضعیت
                 string strBasePage = currentPage.Request.QueryString["Page"];
                 string strBaseSize = currentPage.Request.QueryString["Size"];

@@ -107,7 +107,7 @@ namespace Resources.WebControls {
 				string id = ClientID;
 				// The click handler checks the disabled flag again at run time, because client
 				// script may disable the box after it is rendered.
-				writer.Write("<td style='padding:0px;margin:0px;border:none'><a style='display:block;border:none;outline:none' href=\"javascript:void(0)\" onclick=\"this.calTXT = document.getElementById('" + id + "');if(this.calTXT.disabled == false)DateTextBox_ShowCalendar(this.calTXT,'" + ((CalendarPositions)CalendarPosition).ToString().ToLower() + "'); return false;\" tabindex=\"-1\"><img style='border:none;' name=\"popcal\" align=\"middle\" src=\"" + url + "\" border=0 alt=\"انتخاب از تقویم\"/></a></td>");
+				writer.Write("<td style='padding:0px;margin:0px;border:none'><a style='display:block;border:none;outline:none' href=\"javascript:void(0)\" onclick=\"this.calTXT = document.getElementById('" + id + "');if(this.calTXT.disabled == false)DateTextBox_ShowCalendar(this.calTXT,'" + CalendarPosition.ToString().ToLower() + "'); return false;\" tabindex=\"-1\"><img style='border:none;' name=\"popcal\" align=\"middle\" src=\"" + url + "\" border=0 alt=\"انتخاب از تقویم\"/></a></td>");
 			}
 			writer.Write("</tr></table>");
 		}

@@ -98,11 +98,10 @@ namespace Resources.WebControls
                 writer.AddStyleAttribute(HtmlTextWriterStyle.Cursor, "pointer");
                 bool autoPostBack = AutoPostBackOnSelect;
                 ClientScriptManager clientScript = (HttpContext.Current.Handler as Page).ClientScript;
-                if (SelectOnClick)
-                    foreach (GridViewRow gvr in this.Rows)
-                        if (gvr.RowType == DataControlRowType.DataRow)
-                            gvr.Attributes.Add("onclick", this.ClientID + "selectGridRow(this," + gvr.RowIndex + ");"
-                                + (autoPostBack ? clientScript.GetPostBackEventReference(this, "Select$" + gvr.RowIndex) : ""));
+                foreach (GridViewRow gvr in this.Rows)
+                    if (gvr.RowType == DataControlRowType.DataRow)
+                        gvr.Attributes.Add("onclick", this.ClientID + "selectGridRow(this," + gvr.RowIndex + ");"
+                            + (autoPostBack ? clientScript.GetPostBackEventReference(this, "Select$" + gvr.RowIndex) : ""));
             }
             StringBuilder render = new StringBuilder();
 

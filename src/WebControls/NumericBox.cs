@@ -21,7 +21,6 @@ namespace Resources.WebControls{
 		} }
 
         protected override void Render(HtmlTextWriter writer) {
-			string onkeypress = this.Attributes["onkeypress"];
             // The client script reads the separator from this attribute.
             writer.AddAttribute("DigitSeparator", DigitSeparator.ToString());
 			writer.AddStyleAttribute(HtmlTextWriterStyle.TextAlign, "left");

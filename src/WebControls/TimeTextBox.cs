@@ -12,7 +12,7 @@ namespace Resources.WebControls {
             MaxLength = 5;
 			// Sets the mask before the base initialisation runs. Text is redeclared lower in this
 			// class, so this assignment goes through that setter.
-			Text = "__:__";
+			Text = EmptyStr;
             // Time is typed with Latin digits, so Farsi remapping is turned off.
             Language = KeyBoard.Languages.English;
             base.OnInit(e);
