@@ -159,7 +159,7 @@ public class OnlineBank
         else if (Dt.Rows.Count == 0)
         {
             OprDone = false;
-            WarningMessage = "درگاه بانک انتخاب شده تویط سیستم پشتیبانب نمی گردد، لطفا از سایر بانکها استفاده نمایید"; ;
+            WarningMessage = "درگاه بانک انتخاب شده تویط سیستم پشتیبانب نمی گردد، لطفا از سایر بانکها استفاده نمایید";
         }
         else
         {
