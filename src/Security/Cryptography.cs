@@ -27,9 +27,9 @@ namespace Resources.Security
                 oDESsp.Padding = PaddingMode.PKCS7;
                 ICryptoTransform objScrypt = oDESsp.CreateEncryptor();
 
-                byte[] buffer3 = objScrypt.TransformFinalBlock(bText, 0, bText.Length);
+                byte[] bCipher = objScrypt.TransformFinalBlock(bText, 0, bText.Length);
                 oDESsp.Clear();
-                s = System.Convert.ToBase64String(buffer3, 0, buffer3.Length);
+                s = System.Convert.ToBase64String(bCipher, 0, bCipher.Length);
             }
             catch { s = ""; }
 			return s;
@@ -45,7 +45,7 @@ namespace Resources.Security
                 if (HashCode.Length > 16) HashCode = HashCode.Substring(0, 16);
                 if (HashCode.Length != 16) HashCode = HashCode.PadRight(16, 'R');
 
-                byte[] buffer = System.Convert.FromBase64String(EncriptedKey);
+                byte[] bCipher = System.Convert.FromBase64String(EncriptedKey);
                 byte[] bKey = Encoding.UTF8.GetBytes(HashCode);
                 Array.Resize(ref bKey, 16); // a key with non-ASCII letters has more bytes than letters
                 TripleDESCryptoServiceProvider oDeSsp = new TripleDESCryptoServiceProvider();
@@ -53,9 +53,9 @@ namespace Resources.Security
                 oDeSsp.Mode = CipherMode.ECB;
                 oDeSsp.Padding = PaddingMode.PKCS7;
                 ICryptoTransform objScrypt = oDeSsp.CreateDecryptor();
-                byte[] buffer3 = objScrypt.TransformFinalBlock(buffer, 0, buffer.Length);
+                byte[] bText = objScrypt.TransformFinalBlock(bCipher, 0, bCipher.Length);
                 oDeSsp.Clear();
-                return Encoding.UTF8.GetString(buffer3);
+                return Encoding.UTF8.GetString(bText);
             }
             catch 
             {
